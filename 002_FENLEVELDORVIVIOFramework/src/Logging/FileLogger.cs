@@ -1,0 +1,81 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace FENLEVEL.DORVIVIO.Framework.Logging
+{
+    internal class FileLogger : IFileLogger
+    {
+        private const string Extension = ".txt";
+        private const string FilePrefix = "DORVIVIOLog";
+        /// <summary>
+        /// 10 * 1024 * 1024 = 10,485,760 bytes.
+        /// </summary>
+        private const long MaxFileSize = 10 * 1024 * 1024;
+        private const int IdentifierLength = 8;
+
+        private string m_fileName;
+        private long m_fileSize;
+        private string m_path;
+        private string m_identifier;
+        private ObservableCollection<Message> m_source;
+        private object m_syncRoot = new object();
+        private bool m_initialized = false;
+
+        public FileLogger(ObservableCollection<Message> source)
+        {
+            m_source = source;
+
+            var entryAssembly = Assembly.GetEntryAssembly();
+            if (entryAssembly == null)
+            {
+                // This can happen if the framework is running in multiple app domains (testing, addins, etc.)
+                m_path = Environment.CurrentDirectory;
+            }
+            else
+            {
+                m_path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            }
+        }
+
+        public string Header
+        {
+            get;
+            set;
+        }
+
+        public void Initialize()
+        {
+            // Same as initializing with a null identifier.
+            Initialize(null);
+        }
+
+        public void Initialize(string identifier)
+        {
+        }
+
+        private void Log(Message message)
+        {
+        }
+
+        private void GetFileName()
+        {
+        }
+
+        private void OnSourceChanged(object s, NotifyCollectionChangedEventArgs e)
+        {
+            // Only Add actions are forwarded. Removals, such as the 200-entry trimming in Log,
+            // never reach this handler.
+            if (e.Action == NotifyCollectionChangedAction.Add)
+            {
+                // Each batch is logged on its own thread-pool task, so batches from separate
+                // additions may be written in any order.
+                Task.Factory.StartNew(() => e.NewItems.Cast<Message>().ToList().ForEach(Log));
+            }
+        }
+    }
+}
