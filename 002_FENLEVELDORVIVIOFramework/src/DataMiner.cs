@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using GemBox.Document;
 using FENLEVEL.DORVIVIO.Framework.DataModels;
 using FENLEVEL.DORVIVIO.Framework.Logging;
-using FENLEVEL.DORVIVIO.Framework.UserInterface;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.DocumentLayoutAnalysis.PageSegmenter;
 using UglyToad.PdfPig.DocumentLayoutAnalysis.WordExtractor;

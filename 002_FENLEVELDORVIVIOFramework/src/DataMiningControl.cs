@@ -1,5 +1,3 @@
-using FENLEVEL.DORVIVIO.Framework.UserInterface;
-
 namespace FENLEVEL.DORVIVIO.Framework
 {
     public class DataMiningControl

@@ -1,4 +1,3 @@
-using FENLEVEL.DORVIVIO.Data;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -11,9 +11,9 @@ namespace FENLEVEL.DORVIVIO.Framework
         /// With no arguments, every ScriptType value is allowed, including Unassigned, because the
         /// list is then filled from all of the enum's values.
         /// </summary>
-        public ScriptInterfaceMethodAttribute(params ScriptType[] scriptTypes)
+        public ScriptInterfaceMethodAttribute(params ScriptType[] types)
         {
-            AllowedScriptTypes = new List<ScriptType>(scriptTypes);
+            AllowedScriptTypes = new List<ScriptType>(types);
             if (!AllowedScriptTypes.Any())
             {
                 Enum.GetValues(typeof(ScriptType)).Cast<ScriptType>().ToList().ForEach(x => AllowedScriptTypes.Add(x));

@@ -1,6 +1,5 @@
 using FENLEVEL.DORVIVIO.DeveloperTool.ViewModels;
 using FENLEVEL.DORVIVIO.Framework;
-using FENLEVEL.DORVIVIO.Framework.ViewModel;
 using FENLEVEL.DORVIVIO.Framework.DataModels;
 using FENLEVEL.DORVIVIO.Framework.Logging;
 

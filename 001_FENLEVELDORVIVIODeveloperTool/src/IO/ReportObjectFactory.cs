@@ -21,7 +21,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.IO
             {
                 string fileName = Path.GetFileNameWithoutExtension(path);
                 // ReportFileType is always Docx. SourceType depends only on a case-insensitive
-                // ".docx" extension; any other extension gives DDLetterReports.
+                // ".docx" extension; any other extension gives Doc.
                 report = new ReportObject()
                 {
                     Description = "Enter description...",
@@ -29,7 +29,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.IO
                     ReportFileType = ReportObject.ReportDocumentType.Docx,
                     ReportTemplateImage = File.ReadAllBytes(path),
                     Tag = MainModel.Instance.GetUniqueTag(fileName),
-                    SourceType = Path.GetExtension(path).Equals(".docx", StringComparison.CurrentCultureIgnoreCase) ? ReportObject.ReportSourceType.DocxFile : ReportObject.ReportSourceType.DDLetterReports
+                    SourceType = Path.GetExtension(path).Equals(".docx", StringComparison.CurrentCultureIgnoreCase) ? ReportObject.ReportSourceType.Docx : ReportObject.ReportSourceType.Doc
                 };
 
                 string error;

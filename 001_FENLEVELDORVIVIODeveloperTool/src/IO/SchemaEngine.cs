@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using FENLEVEL.DORVIVIO.Framework;
 using FENLEVEL.DORVIVIO.Framework.DataModels;
-using FENLEVEL.DORVIVIO.Framework.Engine;
 using FENLEVEL.DORVIVIO.Framework.Logging;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.IO

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using FENLEVEL.DORVIVIO.Framework;
-using FENLEVEL.DORVIVIO.Framework.ScriptEditor;
 
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels

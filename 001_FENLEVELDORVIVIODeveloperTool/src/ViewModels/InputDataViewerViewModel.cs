@@ -10,13 +10,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using FENLEVEL.DORVIVIO.DeveloperTool.Extensions;
 using FENLEVEL.DORVIVIO.DeveloperTool.IO;
-using FENLEVEL.DORVIVIO.DeveloperTool.IO.IOManager;
 using FENLEVEL.DORVIVIO.DeveloperTool.Utilities;
 using FENLEVEL.DORVIVIO.Framework;
 using FENLEVEL.DORVIVIO.Framework.DataModels;
 using FENLEVEL.DORVIVIO.Framework.Logging;
 using FENLEVEL.DORVIVIO.Mvvm.Wpf;
-using SourceFileReader = FENLEVEL.DORVIVIO.DeveloperTool.IO.IOManager.SourceFileReader;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels
 {
@@ -387,7 +385,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels
       var sameGroupInputFiles = InputFiles.Where(f => f.GetTagRoot() == tagRoot);
       // Intersect returns distinct names, so the counts match only when each file in the group has
       // a different tab name and every one of them is a sheet in the workbook.
-      if (SourceFileReader.IsExcelFile(fileName) && (sameGroupInputFiles.Select(f => f.TabName).Intersect(SourceFileReader.GetExcelSheets(fileName)).Count() != sameGroupInputFiles.Count()))
+      if (IOManager.SourceFileReader.IsExcelFile(fileName) && (sameGroupInputFiles.Select(f => f.TabName).Intersect(IOManager.SourceFileReader.GetExcelSheets(fileName)).Count() != sameGroupInputFiles.Count()))
       {
         App.Messenger.NotifyColleagues("SampleFileSheetNotFound", sameGroupInputFiles.Select(f => f.TabName));
         // On a missing sheet only the active file loses its path; the other files in the group
@@ -456,7 +454,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels
         {
           if (ActiveInputFile != null && !string.IsNullOrEmpty(ActiveInputFile.FullPath))
           {
-            SourceFileReader.Read(ActiveInputFile.FullPath, ActiveInputFile.MySourceObject.FileInfo, TableData);
+            IOManager.SourceFileReader.Read(ActiveInputFile.FullPath, ActiveInputFile.MySourceObject.FileInfo, TableData);
             App.Messenger.NotifyColleagues("RefreshDataViewer");
             RaisePropertyChanged("HasValidSampleFile");
           }

@@ -1,4 +1,4 @@
-using FENLEVEL.DORVIVIO.Framework.ReportObject;
+using static FENLEVEL.DORVIVIO.Framework.ReportObject;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels
 {

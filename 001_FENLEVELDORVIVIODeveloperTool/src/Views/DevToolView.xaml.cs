@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using FENLEVEL.DORVIVIO.DeveloperTool.Extensions;
 using FENLEVEL.DORVIVIO.DeveloperTool.Utilities;
 using FENLEVEL.DORVIVIO.DeveloperTool.ViewModels;
-using FENLEVEL.DORVIVIO.Event;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 {

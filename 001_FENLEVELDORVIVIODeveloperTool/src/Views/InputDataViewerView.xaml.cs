@@ -4,18 +4,15 @@ using Microsoft.Win32;
 using FENLEVEL.DORVIVIO.DeveloperTool.Extensions;
 using FENLEVEL.DORVIVIO.DeveloperTool.IO;
 using FENLEVEL.DORVIVIO.DeveloperTool.ViewModels;
-using FENLEVEL.DORVIVIO.Event;
 using FENLEVEL.DORVIVIO.Framework;
 using System.Windows.Media;
 using System.Collections.Generic;
-using FENLEVEL.DORVIVIO.Framework.DataMining;
 using System.Windows.Controls.Primitives;
 using System;
 using FENLEVEL.DORVIVIO.DeveloperTool.Utilities;
 using System.Data;
 using System.Collections;
 using System.Windows.Media.Animation;
-using FENLEVEL.DORVIVIO.DeveloperTool.Event;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 {

@@ -22,17 +22,17 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 
 			// A new script goes through the same editor path as an existing one, so the editor
 			// always receives a script through LoadScriptFile.
-			App.Messenger.Register( Messages.AddNewScript, () =>
+			App.Messenger.Register( AppMessage.AddNewScript, () =>
 			{
 				OpenScriptEditor( new AnalysisScript() );
 			} );
 
-			App.Messenger.Register<IScript>( Messages.EditScript, OpenScriptEditor );
+			App.Messenger.Register<IScript>( AppMessage.EditScript, OpenScriptEditor );
 			// These two registrations use literal keys instead of Messages constants, so whoever
 			// sends them must use exactly the same text.
 			App.Messenger.Register( "PromptToImportScript", ImportScript );
 			App.Messenger.Register<IScript>( "PromptToDeleteScript", PromptToDeleteScript );
-			App.Messenger.Register<string>( Messages.PromptToDeleteConstant, PromptToDeleteConstant );
+			App.Messenger.Register<string>( AppMessage.PromptToDeleteConstant, PromptToDeleteConstant );
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 			// The editor view is created before LoadScriptFile is sent, and the message goes out
 			// before the dialog is shown.
 			var w = new ScriptEditorView();
-			App.Messenger.NotifyColleagues( Messages.LoadScriptFile, file );
+			App.Messenger.NotifyColleagues( AppMessage.ResumeEditScript, file );
 			w.ShowDialog( this );
 		}
 
@@ -69,7 +69,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 			{
 				// Only the chosen path is sent on; whichever colleague handles ResumeImportScript
 				// does the actual import.
-				App.Messenger.NotifyColleagues( Messages.ResumeImportScript, dialog.FileName );
+				App.Messenger.NotifyColleagues( AppMessage.ResumeImportScript, dialog.FileName );
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 
 			if ( result == MessageBoxResult.Yes )
 			{
-				App.Messenger.NotifyColleagues( Messages.DeleteScriptConfirmed, file );
+				App.Messenger.NotifyColleagues( AppMessage.ConfirmDeleteScript, file );
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 
 			if ( result == MessageBoxResult.Yes )
 			{
-				App.Messenger.NotifyColleagues( Messages.ConfirmDeleteConstant, tag );
+				App.Messenger.NotifyColleagues( AppMessage.ConfirmDeleteConstant, tag );
 			}
 		}
 

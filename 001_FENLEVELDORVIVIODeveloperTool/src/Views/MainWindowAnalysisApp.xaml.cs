@@ -34,25 +34,25 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 
 			// Messenger registrations.
 
-			App.Messenger.Register( Messages.ShowAboutDialog, () =>
+			App.Messenger.Register( AppMessage.ShowAboutDialog, () =>
 			{
 				new AboutSchemaDialog().ShowDialog(
 					this );
 			} );
 
-			App.Messenger.Register( Messages.PromptForAnalysisFiles, PromptForFiles );
+			App.Messenger.Register( AppMessage.PromptForAnalysisFiles, PromptForFiles );
 
-			App.Messenger.Register<string>( Messages.GenerateReportsComplete, s =>
+			App.Messenger.Register<string>( AppMessage.GenerateReportsComplete, s =>
 				MessageBox.Show(
 					this,
 					s,
 					Strings.RunReports,
 					MessageBoxButton.OK,
 					MessageBoxImage.Asterisk ) );
-			App.Messenger.Register( Messages.PromptForUserGuide, PromptForUserGuide );
+			App.Messenger.Register( AppMessage.PromptForUserGuide, PromptForUserGuide );
 
 			// Each unmatched path goes on its own line below the heading and a blank line.
-			App.Messenger.Register<IEnumerable<string>>( Messages.UnexpectedFiles, f =>
+			App.Messenger.Register<IEnumerable<string>>( AppMessage.UnexpectedFiles, f =>
 			{
 				// construct the message
 				string m =
@@ -148,7 +148,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 			OpenFileDialog dialog = new OpenFileDialog { Multiselect = true };
 			if ( dialog.ShowDialog( this ).Value )
 			{
-				App.Messenger.NotifyColleagues( Messages.AddAnalysisFiles, dialog.FileNames );
+				App.Messenger.NotifyColleagues( AppMessage.AddAnalysisFiles, dialog.FileNames );
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 							DataFormats.FileDrop,
 							false ) );
 
-				App.Messenger.NotifyColleagues( Messages.AddAnalysisFiles, files );
+				App.Messenger.NotifyColleagues( AppMessage.AddAnalysisFiles, files );
 			}
 		}
 
@@ -283,7 +283,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 			// Request an indication of how many messages are waiting to be uploaded. The
 			// count will be announced to the user in another message.
 
-			App.Messenger.NotifyColleagues( Messages.FetchAIWaitingMessages, 0 );
+			App.Messenger.NotifyColleagues( AppMessage.FetchAIWaitingMessages, 0 );
 		}
 
 		/// <summary>
