@@ -56,14 +56,51 @@ namespace FENLEVEL.DORVIVIO.Framework.Logging
 
         public void Initialize(string identifier)
         {
+            lock (m_syncRoot)
+            {
+                // A second call keeps the file already started, so messages are not written twice.
+                if (m_initialized)
+                    return;
+
+                // Without an identifier the date names the file, e.g. DORVIVIOLog_20261213_0.txt.
+                m_identifier = string.IsNullOrEmpty(identifier) ? DateTime.Now.ToString("yyyyMMdd") : identifier;
+                if (m_identifier.Length > IdentifierLength)
+                    m_identifier = m_identifier.Substring(0, IdentifierLength);
+
+                GetFileName();
+                m_source.CollectionChanged += OnSourceChanged;
+                m_initialized = true;
+            }
         }
 
         private void Log(Message message)
         {
+            var line = string.Format("{0:yyyy-MM-dd HH:mm:ss}\t{1}\t{2}{3}", message.Timestamp, message.Level, message.Text, Environment.NewLine);
+
+            lock (m_syncRoot)
+            {
+                if (m_fileSize + line.Length > MaxFileSize)
+                    GetFileName();
+
+                File.AppendAllText(m_fileName, line);
+                m_fileSize += line.Length;
+            }
         }
 
+        /// <summary>
+        /// Starts the next file that does not exist yet and writes the header at its top.
+        /// </summary>
         private void GetFileName()
         {
+            var index = 0;
+            do
+            {
+                m_fileName = Path.Combine(m_path, string.Format("{0}_{1}_{2}{3}", FilePrefix, m_identifier, index++, Extension));
+            } while (File.Exists(m_fileName));
+
+            var header = string.IsNullOrEmpty(Header) ? "" : Header + Environment.NewLine;
+            File.WriteAllText(m_fileName, header);
+            m_fileSize = header.Length;
         }
 
         private void OnSourceChanged(object s, NotifyCollectionChangedEventArgs e)
