@@ -118,7 +118,7 @@ namespace FENLEVEL.DORVIVIO.Framework
                 Thread.Sleep(20);
                 // ConfigureAwait(false) lets the rest of the loop continue off the calling UI
                 // context.
-                await foreach (var responseItem in responseStream.ConfigureAwait(false))
+                await foreach (var responseItem in ((IAsyncEnumerable<GenerateContentResponse>)responseStream).ConfigureAwait(false))
                 {
                     // Only the first candidate of each chunk is read. A chunk stopped for safety
                     // adds a fixed notice in place of its text.
