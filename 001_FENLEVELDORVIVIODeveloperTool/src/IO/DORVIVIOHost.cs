@@ -1,4 +1,5 @@
 using FENLEVEL.DORVIVIO.Framework;
+using FENLEVEL.DORVIVIO.Framework.Accounting;
 using System;
 
 namespace FENLEVEL.DORVIVIO.DeveloperTool.IO
