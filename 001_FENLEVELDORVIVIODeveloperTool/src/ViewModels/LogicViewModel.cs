@@ -149,6 +149,7 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.ViewModels
             // unique in both lists. The schema list is changed first.
             MainModel.Instance.Schema.EmbeddedDataObjects.Remove(MainModel.Instance.Schema.EmbeddedDataObjects.Single(x => x.Tag == tag));
             ConstantValues.Remove(ConstantValues.Single(x => x.Tag == tag));
+            App.Messenger.NotifyColleagues("ConstantsChanged");
         }
 
         /// <summary>

@@ -120,6 +120,14 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
 		}
 
 		/// <summary>
+		/// An edited constant name or value can change what the scripts publish.
+		/// </summary>
+		private void constants_SourceUpdated( object sender, System.Windows.Data.DataTransferEventArgs e )
+		{
+			App.Messenger.NotifyColleagues( AppMessage.ConstantsChanged );
+		}
+
+		/// <summary>
 		/// Handle check events for the IsLibrary check boxes which occur most often because those
 		/// are binding directly with data and not being led through the view model.
 		/// </summary>
