@@ -227,6 +227,14 @@ namespace FENLEVEL.DORVIVIO.DeveloperTool.Views
             }
         }
 
+        /// <summary>
+        /// An element's own saved name does not count against it in the unique tag rule.
+        /// </summary>
+        private void DataElement_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            tagRule.OriginalValue = (e.NewValue as InputDataElement)?.OldName;
+        }
+
         private void InputDataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             // Headers are 1-based: row index 0 shows "1".
