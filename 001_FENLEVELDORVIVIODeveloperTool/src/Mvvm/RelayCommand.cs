@@ -6,31 +6,11 @@ namespace FENLEVEL.DORVIVIO.Mvvm.Wpf
     /// <summary>
     /// A command that calls the given delegates; WPF's CommandManager re-queries CanExecute.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action m_execute;
-        private readonly Func<bool> m_canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(p => execute(), canExecute == null ? (Predicate<object>)null : p => canExecute())
         {
-            m_execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            m_canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return m_canExecute == null || m_canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            m_execute();
         }
     }
 
