@@ -17,7 +17,6 @@ namespace FENLEVEL.DORVIVIO.Framework
         /// </summary>
         private static readonly Lazy<bool> s_devToolMode = new Lazy<bool>(() => new DiagnosticControl(null).IsDevToolMode());
 
-        private IAccounting m_accounting;
         private IDataMiner m_dataMiner;
         private ILogicExecutive m_logicExecutive;
         private IBuiltInTest m_builtInTest;
@@ -25,7 +24,6 @@ namespace FENLEVEL.DORVIVIO.Framework
 
         public AnalysisControl(IAccounting accounting, IDataMiner dataMiner, ILogicExecutive logicExecutive, IBuiltInTest builtInTest, IDocumentWriter documentWriter)
         {
-            m_accounting = accounting;
             m_dataMiner = dataMiner;
             m_logicExecutive = logicExecutive;
             m_builtInTest = builtInTest;
